@@ -14,6 +14,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using ICSharpCode.AvalonEdit.Highlighting;
 using Microsoft.Win32;
 
@@ -94,7 +95,7 @@ namespace Editor
         // used in LoadLanguages and SelectLanguageForExtension.
         IHighlightingDefinition definition = HighlightingManager.Instance.GetDefinition(selectedItem.Definition);
         this.editor.SyntaxHighlighting = definition;
-        this.SetStatus("Neu (" + selectedItem.Name);
+        this.SetStatus("Neu (" + selectedItem.Name + ")");
       }
     }
 
@@ -400,10 +401,27 @@ namespace Editor
       public override string ToString() => this.Name;
     }
 
+    /// <summary>Makes a bitmap from downloaded bytes, read at once so the stream can close.</summary>
+    internal static BitmapImage CreateLogo(byte[] contents)
+    {
+      BitmapImage bitmap = new BitmapImage();
+      using (MemoryStream stream = new MemoryStream(contents))
+      {
+        bitmap.BeginInit();
+        bitmap.CacheOption = BitmapCacheOption.OnLoad;
+        bitmap.StreamSource = stream;
+        bitmap.EndInit();
+      }
+      return bitmap;
+    }
+
     private sealed partial class SampleLoadClosure
     {
       public MainWindow? owner;
       public byte[]? contents;
+
+      /// <summary>Shows the downloaded bytes in the header; LoadLogo catches what it throws.</summary>
+      public void ShowLogo() => this.owner!.logoImage.Source = MainWindow.CreateLogo(this.contents!);
     }
   }
 
@@ -446,6 +464,8 @@ namespace Editor
     {
       public AboutWindow? window;
       public byte[]? contents;
+
+      public void ShowLogo() => this.window!.logoImage.Source = MainWindow.CreateLogo(this.contents!);
     }
   }
 }
