@@ -53,7 +53,7 @@ namespace Editor
     {
       // Each tuple pairs the text shown in the dropdown with the name looked up in AvalonEdit's
       // highlighting registry. A null definition marks the entry that turns highlighting off.
-      foreach ((string name, string? definition) in new (string, string?)[9]
+      foreach ((string name, string? definition) in new (string, string?)[]
       {
         ("Plain Text", null), 
         ("C#", "C#"), 
@@ -73,9 +73,9 @@ namespace Editor
     /// <summary>Editor-Farben: Line Numbers-Goldgelb, Text-Cremegelb, Background-Καφέ.</summary>
     private void ApplyEditorColors()
     {
-      this.editor.LineNumbersForeground = new SolidColorBrush(Color.FromRgb((byte) 196 /*0xC4*/, (byte) 149, (byte) 46));
-      this.editor.Foreground = new SolidColorBrush(Color.FromRgb((byte) 245, (byte) 230, (byte) 200));
-      this.editor.Background = new SolidColorBrush(Color.FromRgb((byte) 13, (byte) 10, (byte) 8));
+      this.editor.LineNumbersForeground = new SolidColorBrush(Color.FromRgb(196, 149, 46));
+      this.editor.Foreground = new SolidColorBrush(Color.FromRgb(245, 230, 200));
+      this.editor.Background = new SolidColorBrush(Color.FromRgb(13, 10, 8));
     }
 
     private void LanguageSelector_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -358,7 +358,7 @@ namespace Editor
         closure.contents = await MainWindow.httpClient.GetByteArrayAsync(StringTable.Get(1530708422)).ConfigureAwait(true);
         // Awaiting the dispatcher call means an exception thrown inside ShowLogo reaches the same
         // catch.
-        await this.Dispatcher.InvokeAsync(new Action(closure.ShowLogo));
+        await this.Dispatcher.InvokeAsync(closure.ShowLogo);
       }
       catch
       {
@@ -449,7 +449,7 @@ namespace Editor
       {
         // The call resumes on the UI thread, so the catch below can collapse logoImage safely.
         closure.contents = await AboutWindow.httpClient.GetByteArrayAsync(logoUrl).ConfigureAwait(true);
-        await this.Dispatcher.InvokeAsync(new Action(closure.ShowLogo));
+        await this.Dispatcher.InvokeAsync(closure.ShowLogo);
       }
       catch
       {
