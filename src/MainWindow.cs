@@ -93,8 +93,7 @@ namespace Editor
       {
         // The name must match one registered with HighlightingManager, and the same strings are
         // used in LoadLanguages and SelectLanguageForExtension.
-        IHighlightingDefinition definition = HighlightingManager.Instance.GetDefinition(selectedItem.Definition);
-        this.editor.SyntaxHighlighting = definition;
+        this.editor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition(selectedItem.Definition);
         this.SetStatus("Neu (" + selectedItem.Name + ")");
       }
     }
@@ -114,11 +113,10 @@ namespace Editor
 
     private void OpenButton_Click(object sender, RoutedEventArgs e)
     {
-      OpenFileDialog openFileDialog = new OpenFileDialog();
+      OpenFileDialog dialog = new OpenFileDialog();
       // The filter is a pipe-separated list of label and pattern pairs, and the first pair is
       // selected by default.
-      openFileDialog.Filter = "Alle Dateien|*.*|Textdateien|*.txt|C#|*.cs|C/C++|*.h;*.c;*.cpp;*.hpp|HTML|*.html|JavaScript|*.js;*.ts;*.jsx;*.tsx|JSON|*.json|XML|*.xml|Markdown|*.md|CSS|*.css";
-      OpenFileDialog dialog = openFileDialog;
+      dialog.Filter = "Alle Dateien|*.*|Textdateien|*.txt|C#|*.cs|C/C++|*.h;*.c;*.cpp;*.hpp|HTML|*.html|JavaScript|*.js;*.ts;*.jsx;*.tsx|JSON|*.json|XML|*.xml|Markdown|*.md|CSS|*.css";
       // ShowDialog returns bool?, so both a cancelled dialog (false) and null count as cancel.
       if (!dialog.ShowDialog().GetValueOrDefault())
         return;
@@ -161,9 +159,8 @@ namespace Editor
 
     private void SaveAsButton_Click(object sender, RoutedEventArgs e)
     {
-      SaveFileDialog saveFileDialog = new SaveFileDialog();
-      saveFileDialog.Filter = "Alle Dateien|*.*|Textdateien|*.txt|C#|*.cs|C/C++|*.h;*.c;*.cpp;*.hpp|HTML|*.html|JavaScript|*.js;*.ts;*.jsx;*.tsx|JSON|*.json|XML|*.xml|Markdown|*.md|CSS|*.css";
-      SaveFileDialog dialog = saveFileDialog;
+      SaveFileDialog dialog = new SaveFileDialog();
+      dialog.Filter = "Alle Dateien|*.*|Textdateien|*.txt|C#|*.cs|C/C++|*.h;*.c;*.cpp;*.hpp|HTML|*.html|JavaScript|*.js;*.ts;*.jsx;*.tsx|JSON|*.json|XML|*.xml|Markdown|*.md|CSS|*.css";
       if (!dialog.ShowDialog().GetValueOrDefault())
         return;
       try
@@ -212,12 +209,13 @@ namespace Editor
     /// <summary>Den Dateibaum anzeigen.</summary>
     private void BrowseFolderButton_Click(object sender, RoutedEventArgs e)
     {
-      System.Windows.Forms.FolderBrowserDialog folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-      folderBrowserDialog.Description = "Ordner zum Öffnen auswählen";
-      folderBrowserDialog.UseDescriptionForTitle = true;
       // The Windows Forms dialog is disposable, and the using block releases it on every path,
       // including cancel.
-      using (System.Windows.Forms.FolderBrowserDialog browserDialog = folderBrowserDialog)
+      using (System.Windows.Forms.FolderBrowserDialog browserDialog = new System.Windows.Forms.FolderBrowserDialog()
+      {
+        Description = "Ordner zum Öffnen auswählen",
+        UseDescriptionForTitle = true
+      })
       {
         if (browserDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
           return;
@@ -231,12 +229,11 @@ namespace Editor
     private void BuildFolderTree(string rootPath)
     {
       this.folderTree.Items.Clear();
-      TreeViewItem child = new TreeViewItem();
+      TreeViewItem root = new TreeViewItem();
       // Header is for display only, while Tag holds the full path that the tree handlers read.
-      child.Header = Path.GetFileName(rootPath) ?? rootPath;
-      child.Tag = rootPath;
-      child.IsExpanded = true;
-      TreeViewItem root = child;
+      root.Header = Path.GetFileName(rootPath) ?? rootPath;
+      root.Tag = rootPath;
+      root.IsExpanded = true;
       try
       {
         // Subfolders are listed before files. Names starting with a dot are skipped for folders
