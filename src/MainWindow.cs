@@ -65,7 +65,7 @@ namespace Editor
         ("XML", "XML"), 
         ("Markdown", "Markdown")
       })
-        this.languageSelector.Items.Add(new MainWindow.HighlightItem(name, definition));
+        this.languageSelector.Items.Add(new HighlightItem(name, definition));
       // Index 1 is the C# entry, so C# is the default language.
       this.languageSelector.SelectedIndex = 1;
     }
@@ -82,7 +82,7 @@ namespace Editor
     {
       // SelectedItem can be null while the item list changes, so the handler then returns without
       // touching the editor.
-      if (!(this.languageSelector.SelectedItem is MainWindow.HighlightItem selectedItem))
+      if (!(this.languageSelector.SelectedItem is HighlightItem selectedItem))
         return;
       if (string.IsNullOrEmpty(selectedItem.Definition))
       {
@@ -191,7 +191,7 @@ namespace Editor
         // Scans the dropdown for the item whose definition corresponds to the extension. Items
         // with a null definition are skipped, so Plain Text is never chosen here. If nothing
         // matches, the current selection stays.
-        if (this.languageSelector.Items[index] is MainWindow.HighlightItem item && item.Definition != null && (lowerInvariant == "cs" && item.Definition == "C#" || (lowerInvariant == "h" || lowerInvariant == "c" || lowerInvariant == "cpp") && item.Definition == "C/C++ Header" || lowerInvariant == "hpp" && item.Definition == "C/C++ Header" || (lowerInvariant == "html" || lowerInvariant == StringTable.Get(1530708773)) && item.Definition == "HTML" || lowerInvariant == "css" && item.Definition == "CSS" || (lowerInvariant == "js" || lowerInvariant == "ts" || lowerInvariant == "jsx" || lowerInvariant == "tsx") && item.Definition == "JavaScript" || lowerInvariant == "json" && item.Definition == "JSON" || lowerInvariant == "xml" && item.Definition == "XML" || (lowerInvariant == "md" || lowerInvariant == StringTable.Get(1530709208)) && item.Definition == "Markdown"))
+        if (this.languageSelector.Items[index] is HighlightItem item && item.Definition != null && (lowerInvariant == "cs" && item.Definition == "C#" || (lowerInvariant == "h" || lowerInvariant == "c" || lowerInvariant == "cpp") && item.Definition == "C/C++ Header" || lowerInvariant == "hpp" && item.Definition == "C/C++ Header" || (lowerInvariant == "html" || lowerInvariant == StringTable.Get(1530708773)) && item.Definition == "HTML" || lowerInvariant == "css" && item.Definition == "CSS" || (lowerInvariant == "js" || lowerInvariant == "ts" || lowerInvariant == "jsx" || lowerInvariant == "tsx") && item.Definition == "JavaScript" || lowerInvariant == "json" && item.Definition == "JSON" || lowerInvariant == "xml" && item.Definition == "XML" || (lowerInvariant == "md" || lowerInvariant == StringTable.Get(1530709208)) && item.Definition == "Markdown"))
         {
           // Changing SelectedIndex raises SelectionChanged, which applies the highlighting.
           // Setting the index that is already selected raises nothing.
@@ -346,13 +346,13 @@ namespace Editor
     {
       // The closure object carries the window and the downloaded bytes to ShowLogo, which runs on
       // the dispatcher.
-      MainWindow.SampleLoadClosure closure = new MainWindow.SampleLoadClosure();
+      SampleLoadClosure closure = new SampleLoadClosure();
       closure.owner = this;
       try
       {
         // ConfigureAwait(true) resumes on the UI thread, so the catch block below can touch
         // logoImage directly.
-        closure.contents = await MainWindow.httpClient.GetByteArrayAsync(StringTable.Get(1530708422)).ConfigureAwait(true);
+        closure.contents = await httpClient.GetByteArrayAsync(StringTable.Get(1530708422)).ConfigureAwait(true);
         // Awaiting the dispatcher call means an exception thrown inside ShowLogo reaches the same
         // catch.
         await this.Dispatcher.InvokeAsync(closure.ShowLogo);
@@ -412,7 +412,7 @@ namespace Editor
       return bitmap;
     }
 
-    private sealed partial class SampleLoadClosure
+    private sealed class SampleLoadClosure
     {
       public MainWindow? owner;
       public byte[]? contents;
@@ -440,12 +440,12 @@ namespace Editor
     /// <summary>Logo laden; bei einem Fehler wird das Bild ausgeblendet.</summary>
     private async void LoadLogo(string logoUrl)
     {
-      AboutWindow.AboutLoadClosure closure = new AboutWindow.AboutLoadClosure();
+      AboutLoadClosure closure = new AboutLoadClosure();
       closure.window = this;
       try
       {
         // The call resumes on the UI thread, so the catch below can collapse logoImage safely.
-        closure.contents = await AboutWindow.httpClient.GetByteArrayAsync(logoUrl).ConfigureAwait(true);
+        closure.contents = await httpClient.GetByteArrayAsync(logoUrl).ConfigureAwait(true);
         await this.Dispatcher.InvokeAsync(closure.ShowLogo);
       }
       catch
@@ -457,7 +457,7 @@ namespace Editor
     /// <summary>Schließt diesen Dialog.</summary>
     private void CloseButton_Click(object sender, RoutedEventArgs e) => this.Close();
 
-    private sealed partial class AboutLoadClosure
+    private sealed class AboutLoadClosure
     {
       public AboutWindow? window;
       public byte[]? contents;
