@@ -185,13 +185,13 @@ namespace Editor
     {
       // The leading dot is dropped and the case is folded, so ".CS" becomes "cs". A file without
       // an extension gives an empty string, which matches nothing.
-      string lowerInvariant = extension.TrimStart('.').ToLowerInvariant();
+      string normalizedExtension = extension.TrimStart('.').ToLowerInvariant();
       for (int index = 0; index < this.languageSelector.Items.Count; ++index)
       {
         // Scans the dropdown for the item whose definition corresponds to the extension. Items
         // with a null definition are skipped, so Plain Text is never chosen here. If nothing
         // matches, the current selection stays.
-        if (this.languageSelector.Items[index] is HighlightItem item && item.Definition != null && (lowerInvariant == "cs" && item.Definition == "C#" || (lowerInvariant == "h" || lowerInvariant == "c" || lowerInvariant == "cpp") && item.Definition == "C/C++ Header" || lowerInvariant == "hpp" && item.Definition == "C/C++ Header" || (lowerInvariant == "html" || lowerInvariant == StringTable.Get(1530708773)) && item.Definition == "HTML" || lowerInvariant == "css" && item.Definition == "CSS" || (lowerInvariant == "js" || lowerInvariant == "ts" || lowerInvariant == "jsx" || lowerInvariant == "tsx") && item.Definition == "JavaScript" || lowerInvariant == "json" && item.Definition == "JSON" || lowerInvariant == "xml" && item.Definition == "XML" || (lowerInvariant == "md" || lowerInvariant == StringTable.Get(1530709208)) && item.Definition == "Markdown"))
+        if (this.languageSelector.Items[index] is HighlightItem item && item.Definition != null && (normalizedExtension == "cs" && item.Definition == "C#" || (normalizedExtension == "h" || normalizedExtension == "c" || normalizedExtension == "cpp") && item.Definition == "C/C++ Header" || normalizedExtension == "hpp" && item.Definition == "C/C++ Header" || (normalizedExtension == "html" || normalizedExtension == StringTable.Get(1530708773)) && item.Definition == "HTML" || normalizedExtension == "css" && item.Definition == "CSS" || (normalizedExtension == "js" || normalizedExtension == "ts" || normalizedExtension == "jsx" || normalizedExtension == "tsx") && item.Definition == "JavaScript" || normalizedExtension == "json" && item.Definition == "JSON" || normalizedExtension == "xml" && item.Definition == "XML" || (normalizedExtension == "md" || normalizedExtension == StringTable.Get(1530709208)) && item.Definition == "Markdown"))
         {
           // Changing SelectedIndex raises SelectionChanged, which applies the highlighting.
           // Setting the index that is already selected raises nothing.
@@ -317,23 +317,23 @@ namespace Editor
     {
       // Folder nodes carry a directory path in Tag, and File.Exists is false for those, so only
       // file nodes update the status.
-      if (!(this.folderTree.SelectedItem is TreeViewItem selectedItem) || !(selectedItem.Tag is string tag) || !File.Exists(tag))
+      if (!(this.folderTree.SelectedItem is TreeViewItem selectedItem) || !(selectedItem.Tag is string path) || !File.Exists(path))
         return;
-      this.SetStatus(tag);
+      this.SetStatus(path);
     }
 
     /// <summary>Doppelklick = Datei im rechten Editor öffnen und bearbeiten.</summary>
     private void FolderTree_MouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
       // Uses the same filter as a single click, so double-clicking a folder node does nothing.
-      if (!(this.folderTree.SelectedItem is TreeViewItem selectedItem) || !(selectedItem.Tag is string tag) || !File.Exists(tag))
+      if (!(this.folderTree.SelectedItem is TreeViewItem selectedItem) || !(selectedItem.Tag is string path) || !File.Exists(path))
         return;
       try
       {
-        this.editor.Text = File.ReadAllText(tag);
-        this.currentFilePath = tag;
-        this.SelectLanguageForExtension(Path.GetExtension(tag));
-        this.SetStatus("Geöffnet: " + tag);
+        this.editor.Text = File.ReadAllText(path);
+        this.currentFilePath = path;
+        this.SelectLanguageForExtension(Path.GetExtension(path));
+        this.SetStatus("Geöffnet: " + path);
       }
       catch (Exception ex)
       {
@@ -346,7 +346,7 @@ namespace Editor
     {
       // The closure object carries the window and the downloaded bytes to ShowLogo, which runs on
       // the dispatcher.
-      SampleLoadClosure closure = new SampleLoadClosure();
+      LogoLoadClosure closure = new LogoLoadClosure();
       closure.owner = this;
       try
       {
@@ -412,7 +412,7 @@ namespace Editor
       return bitmap;
     }
 
-    private sealed class SampleLoadClosure
+    private sealed class LogoLoadClosure
     {
       public MainWindow? owner;
       public byte[]? contents;
