@@ -70,7 +70,7 @@ namespace Editor
       this.languageSelector.SelectedIndex = 1;
     }
 
-    /// <summary>Editor-Farben: Line Numbers-Goldgelb, Text-Cremegelb, Background-Καφέ.</summary>
+    /// <summary>Editor-Farben: Zeilennummern goldgelb, Text cremegelb, Hintergrund kaffeebraun.</summary>
     private void ApplyEditorColors()
     {
       this.editor.LineNumbersForeground = new SolidColorBrush(Color.FromRgb(196, 149, 46));
